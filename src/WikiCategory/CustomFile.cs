@@ -1,0 +1,159 @@
+using System;
+using System.Linq;
+using System.IO;
+using System.Windows.Forms;
+
+namespace WikiCategory
+{
+    public class CustomFile
+    {
+        /// <summary>
+        /// Writes the resume point to config.ini in the current directory. A missing file is only
+        /// created with an empty entry and the argument is ignored; an empty argument leaves an
+        /// existing file untouched.
+        /// </summary>
+        public static void SaveConfigFile(string accontinue)
+        {
+            string currentpath = Directory.GetCurrentDirectory();
+            string fullpath = currentpath + "\\config.ini";
+
+            string s = string.Empty;
+
+            if (!File.Exists(fullpath))
+            {
+                try
+                {
+                    FileStream f = File.Create(fullpath);
+                    f.Close();
+                    
+                    s += "accontinue = " + "\r\n";
+                    
+                    AppendFile(s, fullpath);
+                }
+                catch
+                {
+                    MessageBox.Show("Can not create configuration file!", "Error");
+                }
+            }
+            else
+            {
+                try
+                {
+                    if (accontinue != "")
+                    {
+                        // Clearing the file before appending keeps exactly one accontinue line,
+                        // since AppendFile only adds to the end.
+                        File.WriteAllText(fullpath, string.Empty);
+
+                        s = "accontinue = " + accontinue + "\r\n";
+                        
+                        AppendFile(s, fullpath);
+                    }
+                }
+                catch
+                {
+                    MessageBox.Show("Configuration file is damanged!", "Error");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Leaves the ref argument unchanged when the file is missing or has no matching line; if
+        /// several lines match, the last one wins.
+        /// </summary>
+        public static void LoadConfigFile(ref string accontinue)
+        {
+            string currentpath = Directory.GetCurrentDirectory();
+            string fullpath = currentpath + "\\config.ini";
+
+            string s = string.Empty;
+
+            if (!File.Exists(fullpath))
+            {
+                try
+                {
+                    FileStream f = File.Create(fullpath);
+                    f.Close();
+
+                    s += "accontinue = " + "\r\n";
+
+                    AppendFile(s, fullpath);
+                }
+                catch
+                {
+                    MessageBox.Show("Can not create configuration file!", "Error");
+                }
+            }
+            else
+            {
+                try
+                {
+                    string[] s1 = File.ReadAllLines(fullpath);
+                    for (int i = 0; i < s1.Length; i++)
+                    {
+                        if (s1[i].Contains("accontinue ="))
+                        {
+                            int index = s1[i].IndexOf("=");
+                            // Takes everything after the first '=', so a value that itself
+                            // contains '=' is kept whole; Trim drops the space the writer puts
+                            // after '='.
+                            accontinue = s1[i].Substring(index + 1, s1[i].Length - index - 1);
+                            accontinue = accontinue.Trim();
+                        }
+                    }
+                }
+                catch
+                {
+                    MessageBox.Show("Configuration file is damanged!", "Error");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The path parameter is overwritten locally, so the caller never receives the generated
+        /// name; only the bool reports whether a new file was made.
+        /// </summary>
+        public static bool CreateLogFile(string language, string fullPath)
+        {
+            string currentpath = Directory.GetCurrentDirectory();
+
+            if (!Directory.Exists("Log"))
+                Directory.CreateDirectory("Log");
+
+            // Date and time parts are not zero-padded, e.g. 2023-01-12 and 2023-11-02 both give
+            // "2023112", so names can collide and a later run may find the file existing and
+            // return false.
+            fullPath = currentpath + "\\Log\\Log_" + language + "_" + DateTime.Now.Year + DateTime.Now.Month +
+                        DateTime.Now.Day + "_" + DateTime.Now.Hour + DateTime.Now.Minute + ".txt";
+
+            if (!File.Exists(fullPath))
+            {
+                FileStream f = File.Create(fullPath);
+                f.Close();
+
+                return true;
+            }
+            else
+                return false;
+        }
+        
+        /// <summary>
+        /// Failures are swallowed silently, so a lost write is never reported. WriteLine adds its
+        /// own newline after any newline already in s.
+        /// </summary>
+        public static void AppendFile(string s, string fullPath)
+        {
+            try
+            {
+                var sw = File.AppendText(fullPath);
+
+                sw.WriteLine(s);
+
+                sw.Close();
+            }
+            catch
+            {
+            }
+        }
+    }
+}
