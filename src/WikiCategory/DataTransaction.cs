@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.IO;
 using System.Net;
@@ -14,6 +15,10 @@ namespace WikiCategory
         public static string GetWikiData(string link)
         {
             string res = string.Empty;
+            // WIKI_SERVER (e.g. http://localhost:8080/) takes the place of https:// at the front.
+            string server = Environment.GetEnvironmentVariable("WIKI_SERVER");
+            if (!string.IsNullOrEmpty(server) && link.StartsWith("https://"))
+                link = server + link.Substring("https://".Length);
 
             try
             {
