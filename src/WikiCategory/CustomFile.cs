@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Windows.Forms;
@@ -8,9 +9,8 @@ namespace WikiCategory
     public class CustomFile
     {
         /// <summary>
-        /// Writes the resume point to config.ini in the current directory. A missing file is only
-        /// created with an empty entry and the argument is ignored; an empty argument leaves an
-        /// existing file untouched.
+        /// Writes the resume point to config.ini in the current directory. A missing file is
+        /// created holding the argument; an empty argument leaves an existing file untouched.
         /// </summary>
         public static void SaveConfigFile(string accontinue)
         {
@@ -26,7 +26,7 @@ namespace WikiCategory
                     FileStream f = File.Create(fullpath);
                     f.Close();
                     
-                    s += "accontinue = " + "\r\n";
+                    s += "accontinue = " + accontinue + "\r\n";
                     
                     AppendFile(s, fullpath);
                 }
@@ -110,21 +110,18 @@ namespace WikiCategory
         }
 
         /// <summary>
-        /// The path parameter is overwritten locally, so the caller never receives the generated
-        /// name; only the bool reports whether a new file was made.
+        /// Hands the generated name back through fullPath; the bool reports whether a new file was
+        /// made.
         /// </summary>
-        public static bool CreateLogFile(string language, string fullPath)
+        public static bool CreateLogFile(string language, ref string fullPath)
         {
             string currentpath = Directory.GetCurrentDirectory();
 
             if (!Directory.Exists("Log"))
                 Directory.CreateDirectory("Log");
 
-            // Date and time parts are not zero-padded, e.g. 2023-01-12 and 2023-11-02 both give
-            // "2023112", so names can collide and a later run may find the file existing and
-            // return false.
-            fullPath = currentpath + "\\Log\\Log_" + language + "_" + DateTime.Now.Year + DateTime.Now.Month +
-                        DateTime.Now.Day + "_" + DateTime.Now.Hour + DateTime.Now.Minute + ".txt";
+            fullPath = currentpath + "\\Log\\Log_" + language + "_" +
+                        DateTime.Now.ToString("yyyyMMdd_HHmm", CultureInfo.InvariantCulture) + ".txt";
 
             if (!File.Exists(fullPath))
             {
