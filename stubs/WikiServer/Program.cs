@@ -51,12 +51,13 @@ namespace WikiServer
             query.TryGetValue("titles", out title);
             query.TryGetValue("sites", out sites);
             // The path is /{host}/w/api.php; a wikipedia host {lang}.wikipedia.org is site {lang}wiki.
-            string site = context.Request.Url.AbsolutePath.Split('/')[1].Split('.')[0] + "wiki";
+            string site = action == "wbgetentities" ? sites
+                : context.Request.Url.AbsolutePath.Split('/')[1].Split('.')[0] + "wiki";
+            string[] page = pages.FirstOrDefault(p => p[1] == site && p[2] == title);
             XElement body;
 
             if (action == "wbgetentities")
             {
-                string[] page = pages.FirstOrDefault(p => p[1] == sites && p[2] == title);
                 var entity = new XElement("entity");
                 if (page != null && page[0] != "")
                     entity.Add(new XAttribute("id", page[0]), new XElement("sitelinks", pages.Where(p => p[0] == page[0])
@@ -67,7 +68,6 @@ namespace WikiServer
             }
             else if (action == "query" && (prop == "revisions" || prop == "redirects"))
             {
-                string[] page = pages.FirstOrDefault(p => p[1] == site && p[2] == title);
                 var element = new XElement("page", new XAttribute("title", title));
                 if (prop == "redirects")
                     element.Add(new XElement("redirects", pages.Where(p => p[1] == site && RedirectTarget(p[3]) == title)
