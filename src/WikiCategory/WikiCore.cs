@@ -66,9 +66,7 @@ namespace WikiCategory
         {
             List<string> result = new List<string>();
 
-            string title2 = GetRedirect(title, lang);
-            if (title2 != title)
-                title = title2;
+            title = GetRedirect(title, lang);
 
             if (title != "" && title != null)
                 title = char.ToUpper(title[0]) + title.Substring(1);
@@ -108,9 +106,7 @@ namespace WikiCategory
         /// </summary>
         public static string ConvertTitle1(string title, string sourcelang, string deslang)
         {
-            string title2 = GetRedirect(title, sourcelang);
-            if (title2 != title)
-                title = title2;
+            title = GetRedirect(title, sourcelang);
 
             if (title != "" && title != null)
             {
@@ -161,9 +157,7 @@ namespace WikiCategory
         /// </summary>
         public static string ConvertTitle(string title, string sourcelang, string deslang)
         {
-            string title2 = GetRedirect(title, sourcelang);
-            if (title2 != title)
-                title = title2;
+            title = GetRedirect(title, sourcelang);
 
             if (title != "" && title != null)
             {
