@@ -30,10 +30,10 @@ namespace WikiCategory
 
                 WebRequest req = WebRequest.Create(link);
                 req.Credentials = CredentialCache.DefaultCredentials;
-                ((HttpWebRequest)(req)).UserAgent = ".NET Framework Example Client";
+                ((HttpWebRequest)req).UserAgent = ".NET Framework Example Client";
                 WebResponse resp = req.GetResponse();
                 Stream stream = resp.GetResponseStream();
-                StreamReader readerStream = new StreamReader(stream, System.Text.Encoding.UTF8);
+                StreamReader readerStream = new StreamReader(stream, Encoding.UTF8);
 
                 res = readerStream.ReadToEnd();
 
