@@ -88,16 +88,16 @@ namespace WikiCategory
             {
                 try
                 {
-                    string[] s1 = File.ReadAllLines(fullpath);
-                    for (int i = 0; i < s1.Length; i++)
+                    string[] lines = File.ReadAllLines(fullpath);
+                    for (int i = 0; i < lines.Length; i++)
                     {
-                        if (s1[i].Contains("accontinue ="))
+                        if (lines[i].Contains("accontinue ="))
                         {
-                            int index = s1[i].IndexOf("=");
+                            int index = lines[i].IndexOf("=");
                             // Takes everything after the first '=', so a value that itself
                             // contains '=' is kept whole; Trim drops the space the writer puts
                             // after '='.
-                            accontinue = s1[i].Substring(index + 1, s1[i].Length - index - 1);
+                            accontinue = lines[i].Substring(index + 1, lines[i].Length - index - 1);
                             accontinue = accontinue.Trim();
                         }
                     }

@@ -42,11 +42,11 @@ namespace WikiCategory
                 return title;
             }
 
-            Match r1 = Regex.Match(wiki, @"#[Rr][Ee][Dd][Ii][Rr][Ee][Cc][Tt]");
+            Match redirect = Regex.Match(wiki, @"#[Rr][Ee][Dd][Ii][Rr][Ee][Cc][Tt]");
             // Second pattern matches the Vietnamese redirect keyword as well as the English one.
-            Match r2 = Regex.Match(wiki, @"#[Đđ][Ổổ][Ii]");
+            Match vietnameseRedirect = Regex.Match(wiki, @"#[Đđ][Ổổ][Ii]");
 
-            if (r1.Success || r2.Success)
+            if (redirect.Success || vietnameseRedirect.Success)
             {
                 // Takes the first [[...]] link after the marker; a target with a section anchor
                 // keeps its '#' part.
@@ -128,19 +128,19 @@ namespace WikiCategory
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(wiki);
                 XmlNodeList nodeList = doc.SelectNodes("/api/entities/entity/sitelinks/sitelink");
-                bool conflag = false;
+                bool found = false;
 
                 foreach (XmlNode node in nodeList)
                 {
                     if (node.Attributes["site"].InnerText == deslang + "wiki")
                     {
                         title = node.Attributes["title"].InnerText;
-                        conflag = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (!conflag)
+                if (!found)
                     title = "";
             }
             catch
