@@ -44,17 +44,21 @@ namespace WikiServer
         {
             Dictionary<string, string> query = context.Request.Url.Query.TrimStart('?').Split('&')
                 .Select(p => p.Split(new[] { '=' }, 2))
-                .ToDictionary(p => p[0], p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : "");
-            string action, prop, title, sites;
+                .ToDictionary(p => p[0], p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : "");
+            string action, prop, title, sites, limit, from;
             query.TryGetValue("action", out action);
             query.TryGetValue("prop", out prop);
             query.TryGetValue("titles", out title);
             query.TryGetValue("sites", out sites);
+            query.TryGetValue("rdlimit", out limit);
+            query.TryGetValue("rdcontinue", out from);
+            // Like the API, a title's #section part names no other page.
+            title = title?.Split('#')[0];
             // The path is /{host}/w/api.php; a wikipedia host {lang}.wikipedia.org is site {lang}wiki.
             string site = action == "wbgetentities" ? sites
                 : context.Request.Url.AbsolutePath.Split('/')[1].Split('.')[0] + "wiki";
             string[] page = pages.FirstOrDefault(p => p[1] == site && p[2] == title);
-            XElement body;
+            XElement body, more = null;
 
             if (action == "wbgetentities")
             {
@@ -70,8 +74,17 @@ namespace WikiServer
             {
                 var element = new XElement("page", new XAttribute("title", title));
                 if (prop == "redirects")
-                    element.Add(new XElement("redirects", pages.Where(p => p[1] == site && RedirectTarget(p[3]) == title)
+                {
+                    // One batch of rdlimit redirects (10 unless given, 500 for max) from the rdcontinue'th;
+                    // <continue> asks for the next batch while any are left.
+                    int size = limit == "max" ? 500 : limit != null ? int.Parse(limit) : 10;
+                    int start = from != null ? int.Parse(from) : 0;
+                    List<string[]> redirects = pages.Where(p => p[1] == site && RedirectTarget(p[3]) == title).ToList();
+                    element.Add(new XElement("redirects", redirects.Skip(start).Take(size)
                         .Select(p => new XElement("rd", new XAttribute("title", p[2])))));
+                    if (start + size < redirects.Count)
+                        more = new XElement("continue", new XAttribute("rdcontinue", start + size), new XAttribute("continue", "||"));
+                }
                 else if (page == null)
                     element.Add(new XAttribute("missing", ""));
                 else
@@ -85,7 +98,7 @@ namespace WikiServer
                 return;
             }
 
-            byte[] bytes = Encoding.UTF8.GetBytes(new XElement("api", body).ToString());
+            byte[] bytes = Encoding.UTF8.GetBytes(new XElement("api", more, body).ToString());
             context.Response.ContentType = "text/xml; charset=utf-8";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
@@ -94,7 +107,7 @@ namespace WikiServer
         // The page a #REDIRECT or #đổi wikitext points at, with its first letter upper-cased; else null.
         static string RedirectTarget(string wikitext)
         {
-            Match m = Regex.Match(wikitext, @"^\s*#(redirect|đổi)\s*:?\s*\[\[([^\]|#]+)", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(wikitext, @"^\s*#(redirect|đổi)\s*:?\s*\[\[([^\]|#]+)[^\]]*\]\]", RegexOptions.IgnoreCase);
             string target = m.Groups[2].Value.Trim();
             return m.Success ? char.ToUpper(target[0]) + target.Substring(1) : null;
         }
