@@ -42,11 +42,12 @@ namespace WikiCategory
                 return title;
             }
 
-            Match redirect = Regex.Match(wiki, @"#[Rr][Ee][Dd][Ii][Rr][Ee][Cc][Tt]");
+            // A redirect page starts with its marker, and the marker needs a [[...]] link to name a target.
+            Match redirect = Regex.Match(wiki, @"^\s*#[Rr][Ee][Dd][Ii][Rr][Ee][Cc][Tt]");
             // Second pattern matches the Vietnamese redirect keyword as well as the English one.
-            Match vietnameseRedirect = Regex.Match(wiki, @"#[Đđ][Ổổ][Ii]");
+            Match vietnameseRedirect = Regex.Match(wiki, @"^\s*#[Đđ][Ổổ][Ii]");
 
-            if (redirect.Success || vietnameseRedirect.Success)
+            if ((redirect.Success || vietnameseRedirect.Success) && Regex.IsMatch(wiki, @"\[\[[^\]]*\]\]"))
             {
                 // Takes the first [[...]] link after the marker; a target with a section anchor
                 // keeps its '#' part.

@@ -21,6 +21,8 @@ namespace WikiCategory.Tests
                 "\tenwiki\tHà Nội\t#redirect [[Hanoi]]",
                 "\tviwiki\tHanoi\t#đổi [[Hà Nội]]",
                 "Q2\tenwiki\tLone page\tNo other language.",
+                "\tenwiki\tNo link\t#REDIRECT Hanoi",
+                "\tenwiki\tNo end\t#REDIRECT [[Hanoi",
             });
             int port = FreePort();
             listener = WikiServer.Program.Start(pages, port);
@@ -57,6 +59,8 @@ namespace WikiCategory.Tests
         [InlineData("vi", "Hanoi", "Hà Nội")]
         [InlineData("en", "lone page", "Lone page")]
         [InlineData("en", "Nowhere", "Nowhere")]
+        [InlineData("en", "No link", "No link")]
+        [InlineData("en", "No end", "No end")]
         public void GetRedirectFollowsRedirectsElseUpperCasesTheTitle(string language, string title, string expected)
         {
             Assert.Equal(expected, WikiCore.GetRedirect(title, language));
