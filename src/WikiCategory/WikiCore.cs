@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -21,9 +22,7 @@ namespace WikiCategory
                     title = char.ToUpper(title[0]).ToString();
             }
 
-            // The title is not URL-encoded, so characters such as '&' or '#' would alter the
-            // query.
-            string link = "https://" + language + ".wikipedia.org/w/api.php?action=query&prop=revisions&rvprop=content&format=xml&titles=" + title;
+            string link = "https://" + language + ".wikipedia.org/w/api.php?action=query&prop=revisions&rvprop=content&format=xml&titles=" + WebUtility.UrlEncode(title);
             string wiki = string.Empty;
 
             try
@@ -74,7 +73,7 @@ namespace WikiCategory
             else
                 return result;
 
-            string link = "https://" + lang + ".wikipedia.org/w/api.php?action=query&format=xml&prop=redirects&titles=" + title;
+            string link = "https://" + lang + ".wikipedia.org/w/api.php?action=query&format=xml&prop=redirects&titles=" + WebUtility.UrlEncode(title);
             string wiki = string.Empty;
 
             try
@@ -119,7 +118,7 @@ namespace WikiCategory
 
             // Sites are named like "enwiki", so the language code is joined with "wiki" both here
             // and in the site comparison.
-            string link = "https://www.wikidata.org/w/api.php?action=wbgetentities&format=xml&sites=" + sourcelang + "wiki&props=sitelinks&titles=" + title;
+            string link = "https://www.wikidata.org/w/api.php?action=wbgetentities&format=xml&sites=" + sourcelang + "wiki&props=sitelinks&titles=" + WebUtility.UrlEncode(title);
             string wiki = string.Empty;
 
             try
@@ -168,7 +167,7 @@ namespace WikiCategory
                     title = char.ToUpper(title[0]).ToString();
             }
 
-            string link = "https://www.wikidata.org/w/api.php?action=wbgetentities&format=xml&sites=" + sourcelang + "wiki&props=sitelinks&titles=" + title;
+            string link = "https://www.wikidata.org/w/api.php?action=wbgetentities&format=xml&sites=" + sourcelang + "wiki&props=sitelinks&titles=" + WebUtility.UrlEncode(title);
             string wiki = string.Empty;
 
             try

@@ -21,6 +21,7 @@ namespace WikiCategory.Tests
                 "\tenwiki\tHà Nội\t#redirect [[Hanoi]]",
                 "\tviwiki\tHanoi\t#đổi [[Hà Nội]]",
                 "Q2\tenwiki\tLone page\tNo other language.",
+                "\tenwiki\tAT&T\t#REDIRECT [[Lone page]]",
                 "\tenwiki\tNo link\t#REDIRECT Hanoi",
                 "\tenwiki\tNo end\t#REDIRECT [[Hanoi",
             });
@@ -59,6 +60,7 @@ namespace WikiCategory.Tests
         [InlineData("vi", "Hanoi", "Hà Nội")]
         [InlineData("en", "lone page", "Lone page")]
         [InlineData("en", "Nowhere", "Nowhere")]
+        [InlineData("en", "AT&T", "Lone page")]
         [InlineData("en", "No link", "No link")]
         [InlineData("en", "No end", "No end")]
         public void GetRedirectFollowsRedirectsElseUpperCasesTheTitle(string language, string title, string expected)
