@@ -73,20 +73,32 @@ namespace WikiCategory
             else
                 return result;
 
-            string link = "https://" + lang + ".wikipedia.org/w/api.php?action=query&format=xml&prop=redirects&titles=" + WebUtility.UrlEncode(title);
+            string link = "https://" + lang + ".wikipedia.org/w/api.php?action=query&format=xml&prop=redirects&rdlimit=max&titles=" + WebUtility.UrlEncode(title);
             string wiki = string.Empty;
+            // Each answer holds one batch of redirects; the attributes of its <continue> ask for the next.
+            string next = string.Empty;
 
             try
             {
-                wiki = DataTransaction.GetWikiData(link);
-
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(wiki);
-                XmlNodeList nodelist = doc.SelectNodes("/api/query/pages/page/redirects/rd");
-                foreach (XmlNode node in nodelist)
+                do
                 {
-                    result.Add(node.Attributes["title"].InnerText);
+                    wiki = DataTransaction.GetWikiData(link + next);
+
+                    XmlDocument doc = new XmlDocument();
+                    doc.LoadXml(wiki);
+                    XmlNodeList nodelist = doc.SelectNodes("/api/query/pages/page/redirects/rd");
+                    foreach (XmlNode node in nodelist)
+                    {
+                        result.Add(node.Attributes["title"].InnerText);
+                    }
+
+                    next = string.Empty;
+                    XmlNode more = doc.SelectSingleNode("/api/continue");
+                    if (more != null)
+                        foreach (XmlAttribute attribute in more.Attributes)
+                            next += "&" + attribute.Name + "=" + WebUtility.UrlEncode(attribute.Value);
                 }
+                while (next != string.Empty);
 
                 // Only added after a successful parse, so a partial failure returns redirects
                 // without the page title.

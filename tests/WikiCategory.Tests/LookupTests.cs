@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -13,7 +14,8 @@ namespace WikiCategory.Tests
         public StandInServer()
         {
             string pages = Path.GetTempFileName();
-            File.WriteAllLines(pages, new[]
+            // Lone page has more redirects than one batch of the API holds.
+            File.WriteAllLines(pages, Enumerable.Range(1, 501).Select(i => "\tenwiki\tLone page " + i + "\t#REDIRECT [[Lone page]]").Concat(new[]
             {
                 "Q1\tenwiki\tHanoi\tCapital of Vietnam.",
                 "Q1\tviwiki\tHà Nội\tThủ đô.",
@@ -24,7 +26,7 @@ namespace WikiCategory.Tests
                 "\tenwiki\tAT&T\t#REDIRECT [[Lone page]]",
                 "\tenwiki\tNo link\t#REDIRECT Hanoi",
                 "\tenwiki\tNo end\t#REDIRECT [[Hanoi",
-            });
+            }));
             int port = FreePort();
             listener = WikiServer.Program.Start(pages, port);
             Environment.SetEnvironmentVariable("WIKI_SERVER", "http://localhost:" + port + "/");
@@ -73,6 +75,7 @@ namespace WikiCategory.Tests
         {
             Assert.Equal(new[] { "Ha Noi", "Hà Nội", "Hanoi" }, WikiCore.GetAllRedirects("Ha Noi", "en"));
             Assert.Empty(WikiCore.GetAllRedirects("", "en"));
+            Assert.Equal(503, WikiCore.GetAllRedirects("lone page", "en").Distinct().Count());
         }
 
         [Fact]
