@@ -32,13 +32,16 @@ namespace WikiCategory
                 req.Credentials = CredentialCache.DefaultCredentials;
                 ((HttpWebRequest)req).UserAgent = ".NET Framework Example Client";
                 WebResponse resp = req.GetResponse();
-                Stream stream = resp.GetResponseStream();
-                StreamReader readerStream = new StreamReader(stream, Encoding.UTF8);
+                using (resp)
+                {
+                    Stream stream = resp.GetResponseStream();
+                    StreamReader readerStream = new StreamReader(stream, Encoding.UTF8);
 
-                res = readerStream.ReadToEnd();
+                    res = readerStream.ReadToEnd();
 
-                resp.Close();
-                readerStream.Close();
+                    resp.Close();
+                    readerStream.Close();
+                }
             }
             catch
             {
