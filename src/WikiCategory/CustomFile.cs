@@ -143,10 +143,12 @@ namespace WikiCategory
             try
             {
                 var sw = File.AppendText(fullPath);
+                using (sw)
+                {
+                    sw.WriteLine(s);
 
-                sw.WriteLine(s);
-
-                sw.Close();
+                    sw.Close();
+                }
             }
             catch
             {
